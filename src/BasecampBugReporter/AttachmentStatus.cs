@@ -321,7 +321,7 @@ namespace Valvanix.BasecampBugReporter
 
                     // Blocks until the upload finishes. A faulted task is only logged, with the
                     // service's last error; the exception does not leave this method.
-                    UploadTask = basecamp.UploadAsync(copy, ContentType, _source.Token);
+                    UploadTask = basecamp.UploadAsync(copy, (int)bytesWritten, ContentType, _source.Token);
                     if (UploadTask == null)
                     {
                         StringBuilderLog.Log("Attachment upload task was null for file '{0}'", FileName);
@@ -346,7 +346,7 @@ namespace Valvanix.BasecampBugReporter
                 {
                     Stopwatch networkWatch = Stopwatch.StartNew();
 
-                    UploadTask = basecamp.UploadAsync(Stream, ContentType, _source.Token);
+                    UploadTask = basecamp.UploadAsync(Stream, (int)FileSize, ContentType, _source.Token);
                     if (UploadTask == null)
                     {
                         StringBuilderLog.Log("Attachment upload task was null for file '{0}'", FileName);

@@ -1,0 +1,14 @@
+namespace Valvanix.BasecampBugReporter
+{
+    /// <summary>
+    /// Platform the bug was reported from (NativeBugReportInfo.Platform).
+    /// </summary>
+    public enum BugPlatform
+    {
+        Unknown,
+        Windows,
+        Switch,
+        PlayStation,
+        Xbox
+    }
+}

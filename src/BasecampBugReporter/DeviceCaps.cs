@@ -1,0 +1,11 @@
+namespace Valvanix.BasecampBugReporter
+{
+    /// <summary>
+    /// GetDeviceCaps indexes, with Win32's values.
+    /// </summary>
+    public enum DeviceCaps
+    {
+        DESKTOPVERTRES = 117,
+        DESKTOPHORZRES = 118
+    }
+}
