@@ -319,8 +319,8 @@ namespace Valvanix.BasecampBugReporter
                     // Upload the Stream to the server; we're done!
                     Stopwatch networkWatch = Stopwatch.StartNew();
 
-                    // Blocks until the upload finishes. A faulted task is only logged, with the
-                    // service's last error; the exception does not leave this method.
+                    // Blocks until the upload finishes. A failed upload (faulted, or no attachment back) is
+                    // only logged, with the service's last error; the exception does not leave this method.
                     UploadTask = basecamp.UploadAsync(copy, (int)bytesWritten, ContentType, _source.Token);
                     if (UploadTask == null)
                     {
@@ -331,7 +331,7 @@ namespace Valvanix.BasecampBugReporter
                     {
                         UploadTask.Wait();
 
-                        if (UploadTask.IsFaulted)
+                        if (UploadTask.IsFaulted || UploadTask.Result == null)
                         {
                             StringBuilderLog.Log("Attachment upload faulted for file '{0}'", FileName);
                             StringBuilderLog.LogNoFormatting("           failed with: " + BasecampApi.LastError + BasecampApi.LastErrorDetails);
@@ -356,7 +356,7 @@ namespace Valvanix.BasecampBugReporter
                     {
                         UploadTask.Wait();
 
-                        if (UploadTask.IsFaulted)
+                        if (UploadTask.IsFaulted || UploadTask.Result == null)
                         {
                             StringBuilderLog.Log("Attachment upload faulted for file '{0}'", FileName);
                             StringBuilderLog.LogNoFormatting("           failed with: " + BasecampApi.LastError + BasecampApi.LastErrorDetails);
