@@ -100,6 +100,11 @@ namespace Valvanix
                     break;
                 }
 
+                // Emoji and mention nodes have no Content and no Text, so they give nothing.
+                case "emoji":
+                case "mention":
+                    break;
+
                 case "text":
                 {
                     builder.Append ( this.Text );

@@ -15,6 +15,7 @@ namespace Valvanix.Tests
             paragraph.AddInlineContentLink("https://example.com/log", "the log");
             paragraph.AddInlineContentHardBreak();
             paragraph.AddInlineContentText("end");
+            paragraph.Content.Add(new AtlassianDocumentNode("emoji"));
 
             var builder = new StringBuilder();
             paragraph.ConvertToPlainText(builder);
@@ -25,7 +26,8 @@ namespace Valvanix.Tests
                 "{\"type\":\"text\",\"text\":\"Crash in \",\"marks\":[]}," +
                 "{\"type\":\"text\",\"text\":\"the log\",\"marks\":[{\"type\":\"link\",\"attrs\":{\"title\":\"the log\",\"href\":\"https://example.com/log\"}}]}," +
                 "{\"type\":\"hardBreak\"}," +
-                "{\"type\":\"text\",\"text\":\"end\",\"marks\":[]}]}",
+                "{\"type\":\"text\",\"text\":\"end\",\"marks\":[]}," +
+                "{\"type\":\"emoji\"}]}",
                 JsonConvert.SerializeObject(paragraph));
         }
     }

@@ -32,6 +32,17 @@ namespace Valvanix.Tests
                 Assert.Equal(File.ReadAllBytes(path), upload.Bytes);
                 Assert.Equal("text/plain", upload.ContentType);
                 Assert.Equal("attachment.plain", upload.Name);
+
+                // A file cut short while it is copied is uploaded as far as it went.
+                string dump = Path.Combine(standIn.Folder, "crash.dmp");
+                File.WriteAllBytes(dump, new byte[20000000]);
+                var cut = new AttachmentStatus(dump);
+                Task copying = Task.Run(() => cut.Upload(basecamp));
+                Assert.True(SpinWait.SpinUntil(() => cut.Stream is FileStream file && file.Position > 0, 5000));
+                using (var writer = File.Open(dump, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                    writer.SetLength(0);
+                Assert.True(copying.Wait(10000));
+                Assert.True(cut.FileSize < 20000000);
             }
         }
 
@@ -52,6 +63,12 @@ namespace Valvanix.Tests
                 string expected = string.Join("\n", lines.Take(1000)) + "\n" + "\n" + new string('=', 200) + "\n\n"
                     + "\n" + string.Join("\n", lines.Skip(1300)) + "\n";
                 Assert.Equal(expected, Encoding.UTF8.GetString(Uploaded(standIn, trimmed)));
+                // The upload lets go of the log.
+                File.Open(log, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+
+                var head = new AttachmentStatus(log, 2000, false);
+                head.Upload(basecamp);
+                Assert.Equal(expected, Encoding.UTF8.GetString(Uploaded(standIn, head)));
 
                 string dump = Path.Combine(standIn.Folder, "game.dmp");
                 byte[] bytes = Enumerable.Range(0, 5000).Select(i => (byte) i).ToArray();
@@ -112,6 +129,8 @@ namespace Valvanix.Tests
             {
                 var basecamp = standIn.SignIn();
                 var status = new AttachmentStatus("big.bin", new byte[100000], "application/octet-stream");
+                // A cancel before any upload leaves later cancels working.
+                status.CancelUpload();
                 Task upload;
                 // The stand-in answers one request at a time under this lock, so holding it keeps
                 // the upload waiting for an answer.

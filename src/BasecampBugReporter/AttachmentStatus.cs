@@ -117,6 +117,7 @@ namespace Valvanix.BasecampBugReporter
         {
             Stopwatch uploadWatch = Stopwatch.StartNew();
             MemoryMappedFile memoryMappedFile = null;
+            MemoryMappedViewStream viewStream = null;
             try
             {
                 _source = new CancellationTokenSource();
@@ -128,6 +129,9 @@ namespace Valvanix.BasecampBugReporter
                 // sharing violation ends the wait and is logged by the outer catch.
                 if (WaitUntilAvailable)
                 {
+                    // A stream left from an earlier upload is closed, so only a new open ends the wait.
+                    if (Stream != null) Stream.Close();
+                    Stream = null;
                     while (true)
                     {
                         try
@@ -168,12 +172,12 @@ namespace Valvanix.BasecampBugReporter
                         FileSize = (new FileInfo(FilePath)).Length;
                         sizeToUpload = Math.Min(FileSize, MaxSize);
                         // Large tailed logs are mapped instead of copied, so the trim below reads
-                        // straight from the file; leaveOpen keeps fs open while the mapping is in
-                        // use, and the mapping is disposed after the upload.
-                        memoryMappedFile = MemoryMappedFile.CreateFromFile(fs, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, leaveOpen: true);
+                        // straight from the file; the mapping owns fs, and the view and the
+                        // mapping are disposed after the upload, closing fs.
+                        memoryMappedFile = MemoryMappedFile.CreateFromFile(fs, null, 0, MemoryMappedFileAccess.Read, HandleInheritability.None, leaveOpen: false);
                         // The view covers FileSize as measured just above, so bytes appended to
                         // the log after this point are not part of the upload.
-                        Stream = memoryMappedFile.CreateViewStream(0, FileSize, MemoryMappedFileAccess.Read);
+                        Stream = viewStream = memoryMappedFile.CreateViewStream(0, FileSize, MemoryMappedFileAccess.Read);
                     }
                     else
                     {
@@ -187,12 +191,13 @@ namespace Valvanix.BasecampBugReporter
                         }
                         FileSize = (new FileInfo(FilePath)).Length;
                         MemoryStream memoryStream = new MemoryStream();
-                        // Copies one byte at a time until the length just re-read is reached, so
-                        // growth after the FileInfo call is ignored; afterwards FileSize becomes
-                        // the number of bytes actually copied.
-                        while (this.Stream.Position<this.FileSize)
+                        // Copies one byte at a time until the length just re-read, or the end of a
+                        // file cut short meanwhile, is reached, so growth after the FileInfo call
+                        // is ignored; afterwards FileSize becomes the number of bytes actually copied.
+                        int b;
+                        while (this.Stream.Position<this.FileSize && (b = this.Stream.ReadByte()) != -1)
                         {
-                            memoryStream.WriteByte((byte)this.Stream.ReadByte());
+                            memoryStream.WriteByte((byte)b);
                         }
 
                         this.FileSize = memoryStream.Position;
@@ -224,6 +229,8 @@ namespace Valvanix.BasecampBugReporter
                     StringBuilderLog.Log($"Preserving first {1000} lines of {FilePath}");
 
                     Stopwatch logTrimWatch = Stopwatch.StartNew();
+                    // The kept tail is at most MaxSize, whether the log was read head or tail.
+                    sizeToUpload = Math.Min(sizeToUpload, MaxSize);
                     long bytesWritten = 0;
                     MemoryStream copy = new MemoryStream(4096); // Stream for trimmed copy of the stream
                     Stream.Seek(0, SeekOrigin.Begin);
@@ -379,6 +386,7 @@ namespace Valvanix.BasecampBugReporter
             // mapped view.
             if (memoryMappedFile != null)
             {
+                if (viewStream != null) viewStream.Dispose();
                 memoryMappedFile.Dispose();
             }
             uploadWatch.Stop();
@@ -400,13 +408,13 @@ namespace Valvanix.BasecampBugReporter
                     return;
                 }
 
-                _cancellationInProgress = true;
-
                 // Attachment is not being uploaded, there's nothing to cancel.
                 if (UploadTask == null)
                 {
                     return;
                 }
+
+                _cancellationInProgress = true;
 
                 try
                 {

@@ -318,7 +318,7 @@ namespace Valvanix.BasecampBugReporter
 			int DESKTOPVERTRES = NativeMethods.GetDeviceCaps(screenDc, (int) DeviceCaps.DESKTOPVERTRES);
 			int DESKTOPHORZRES = NativeMethods.GetDeviceCaps(screenDc, (int) DeviceCaps.DESKTOPHORZRES);
 			Rectangle screenArea = Screen.GetWorkingArea(form);
-			NativeMethods.ReleaseDC(form.Handle, screenDc);
+			NativeMethods.DeleteDC(screenDc);
 			// This converts logical to physical pixels. A physical width of 3840 on a 1920-wide
 			// screen gives 2.0, so a form left of 100 becomes x = 200.
 			float hiDpiWidthScale = (float) DESKTOPHORZRES / (float) screen.Bounds.Width;

@@ -1,9 +1,9 @@
 /*
  * Stand-in for the three Win32 calls of Basecamp.TakeScreenshot on Linux, where Mono maps gdi32 to
- * libgdiplus (which lacks CreateDCA) and has no user32. The "device context" is an open X display:
+ * libgdiplus (which lacks CreateDCA). The "device context" is an open X display:
  * CreateDCA opens it, GetDeviceCaps answers DESKTOPHORZRES and DESKTOPVERTRES with its width and
- * height, and ReleaseDC closes it. src/Valvanix.BasecampBugReporter.dll.config maps gdi32.dll and
- * user32.dll here; the library's build compiles it with gcc against Xlib (libx11-dev).
+ * height, and DeleteDC closes it. src/Valvanix.BasecampBugReporter.dll.config maps gdi32.dll here;
+ * the library's build compiles it with gcc against Xlib (libx11-dev).
  */
 #include <stddef.h>
 #include <X11/Xlib.h>
@@ -31,7 +31,7 @@ int GetDeviceCaps(void *hdc, int index)
     return 0;
 }
 
-int ReleaseDC(void *hwnd, void *hdc)
+int DeleteDC(void *hdc)
 {
     if (hdc == NULL)
         return 0;
