@@ -37,6 +37,7 @@ namespace Valvanix.BasecampServer
         public readonly Dictionary<string, Upload> Uploads = new Dictionary<string, Upload>();
         public readonly List<JObject> Todos = new List<JObject>();
         public readonly string Address;
+        private Task _loop;
 
         public BasecampServer(int port, string uploadFolder = null)
         {
@@ -58,7 +59,7 @@ namespace Valvanix.BasecampServer
         public void Start()
         {
             _listener.Start();
-            Task.Run(async () =>
+            _loop = Task.Run(async () =>
             {
                 while (_listener.IsListening)
                 {
@@ -79,6 +80,8 @@ namespace Valvanix.BasecampServer
         public void Dispose()
         {
             _listener.Stop();
+            // Requests are served one at a time in the loop: let the one in hand finish.
+            _loop?.Wait();
             _listener.Close();
         }
 
