@@ -191,9 +191,10 @@ namespace Valvanix.BasecampBugReporter
                         }
                         FileSize = (new FileInfo(FilePath)).Length;
                         MemoryStream memoryStream = new MemoryStream();
-                        // Copies one byte at a time until the length just re-read, or the end of a
-                        // file cut short meanwhile, is reached, so growth after the FileInfo call
-                        // is ignored; afterwards FileSize becomes the number of bytes actually copied.
+                        // Copies one byte at a time until the length just re-read is reached, so
+                        // growth after the FileInfo call is ignored; afterwards FileSize becomes
+                        // the number of bytes actually copied.
+                        // A file cut short meanwhile ends the copy at its end.
                         int b;
                         while (this.Stream.Position<this.FileSize && (b = this.Stream.ReadByte()) != -1)
                         {
@@ -326,8 +327,9 @@ namespace Valvanix.BasecampBugReporter
                     // Upload the Stream to the server; we're done!
                     Stopwatch networkWatch = Stopwatch.StartNew();
 
-                    // Blocks until the upload finishes. A failed upload (faulted, or no attachment back) is
-                    // only logged, with the service's last error; the exception does not leave this method.
+                    // Blocks until the upload finishes. A faulted task is only logged, with the
+                    // service's last error; the exception does not leave this method.
+                    // An upload that gives back no attachment is logged the same way.
                     UploadTask = basecamp.UploadAsync(copy, (int)bytesWritten, ContentType, _source.Token);
                     if (UploadTask == null)
                     {
