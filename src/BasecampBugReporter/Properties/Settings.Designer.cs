@@ -1,11 +1,11 @@
 namespace Valvanix.BasecampBugReporter.Properties {
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.10.0.0")]
-    internal sealed partial class F10 : global::System.Configuration.ApplicationSettingsBase {
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
         
-        private static F10 defaultInstance = ((F10)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new F10())));
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
         
-        public static F10 Default {
+        public static Settings Default {
             get {
                 return defaultInstance;
             }
