@@ -217,7 +217,7 @@ namespace Valvanix.BasecampBugReporter
                 }
                 fileWatch.Stop();
 
-                StringBuilderLog.Log("Upload( {0} ) filePrepTime took {1} sec", this.FileName, Convert.ToString((double)(fileWatch.ElapsedMilliseconds / 1000.0)));
+                StringBuilderLog.Log("Upload( {0} ) filePrepTime took {1} sec", this.FileName, Convert.ToString(fileWatch.ElapsedMilliseconds / 1000.0));
 
                 StringBuilderLog.Log($"Upload: {FilePath}, {FileSize} bytes, {sizeToUpload} bytes to read, MaxSize = {MaxSize}, Tail = {Tail}, FilePath = {FilePath}");
 
@@ -266,7 +266,7 @@ namespace Valvanix.BasecampBugReporter
                     // here, so with FileSize 10,000 and MaxSize 4,000 this seeks to offset 6,000.
                     Stream.Seek(-sizeToUpload, SeekOrigin.End);
 
-                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(1) took {1} sec", this.FileName, Convert.ToString((double)(logTrimWatch.ElapsedMilliseconds / 1000.0)));
+                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(1) took {1} sec", this.FileName, Convert.ToString(logTrimWatch.ElapsedMilliseconds / 1000.0));
 
                     // case #1344762 - continue byte-by-byte until we find a new line
                     logTrimWatch.Restart();
@@ -287,7 +287,7 @@ namespace Valvanix.BasecampBugReporter
                     // found, or at the byte where the walk stopped.
                     this.Stream.Seek(-1, SeekOrigin.Current);
                     logTrimWatch.Restart();
-                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(2) took {1} sec", this.FileName, Convert.ToString((double)(logTrimWatch.ElapsedMilliseconds / 1000.0)));
+                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(2) took {1} sec", this.FileName, Convert.ToString(logTrimWatch.ElapsedMilliseconds / 1000.0));
 
                     // Copy the last 'sizeToUpload' bytes from 'this.Stream' to 'copy'
                     long bytesToCopy = sizeToUpload;
@@ -317,7 +317,7 @@ namespace Valvanix.BasecampBugReporter
                     }
                     logTrimWatch.Stop();
 
-                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(3) took {1} sec", this.FileName, Convert.ToString((double)(logTrimWatch.ElapsedMilliseconds / 1000.0)));
+                    StringBuilderLog.Log("Upload( {0} ) logTrimWatch(3) took {1} sec", this.FileName, Convert.ToString(logTrimWatch.ElapsedMilliseconds / 1000.0));
 
                     MaxSize = bytesWritten; // don't need any info beyond the header, right?
 
@@ -349,7 +349,7 @@ namespace Valvanix.BasecampBugReporter
 
                     networkWatch.Stop();
 
-                    StringBuilderLog.Log("Upload( {0} ) networkTime(1) took {1} sec", this.FileName, Convert.ToString((double)(networkWatch.ElapsedMilliseconds / 1000.0)));
+                    StringBuilderLog.Log("Upload( {0} ) networkTime(1) took {1} sec", this.FileName, Convert.ToString(networkWatch.ElapsedMilliseconds / 1000.0));
                 }
                 else
                 {
@@ -373,7 +373,7 @@ namespace Valvanix.BasecampBugReporter
                     }
 
                     networkWatch.Stop();
-                    StringBuilderLog.Log("Upload( {0} ) networkTime(2) took {1} sec", this.FileName, Convert.ToString((double)(networkWatch.ElapsedMilliseconds / 1000.0)));
+                    StringBuilderLog.Log("Upload( {0} ) networkTime(2) took {1} sec", this.FileName, Convert.ToString(networkWatch.ElapsedMilliseconds / 1000.0));
                 }
             }
             catch (IOException ex)
@@ -393,7 +393,7 @@ namespace Valvanix.BasecampBugReporter
             }
             uploadWatch.Stop();
 
-            StringBuilderLog.Log("Upload( {0} ) took {1} sec", this.FileName, Convert.ToString((double)(uploadWatch.ElapsedMilliseconds / 1000.0)));
+            StringBuilderLog.Log("Upload( {0} ) took {1} sec", this.FileName, Convert.ToString(uploadWatch.ElapsedMilliseconds / 1000.0));
         }
 
         /// <summary>
